@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.ServiceProcess;
 using System.Threading.Tasks;
@@ -86,7 +87,7 @@ namespace ExDisplayService
 			// call has returned.
 			Parallel.ForEach(files, delegate(string name)
 			{
-				EDL_ExcuteOnDefaultDesktop(AppDomain.CurrentDomain.BaseDirectory + name);
+				EDL_ExcuteOnDefaultDesktop(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name));
 			});
 		}
 
