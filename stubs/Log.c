@@ -6,6 +6,5 @@ void logoutw(int moduleid, int level, const uint16_t *format, void *args)
 {
 	char *text = utf8(format);
 	fprintf(stderr, "%d %d %s\n", moduleid, level, text);
-	fflush(stderr);
 	free(text);
 }
