@@ -71,8 +71,7 @@ namespace ExDisplayService
 		{
 			// Arguments are applied here, so the native call receives finished text and an empty
 			// argument pointer.
-			String msg = String.Format(format, args);
-			logoutw(ID_EDS, STD, msg, IntPtr.Zero);
+			logoutw(ID_EDS, STD, String.Format(format, args), IntPtr.Zero);
 		}
 
 		private void RunExDisplayApps()
